@@ -2,6 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Threading;
 using VelriBex.Ixmebex.ModbusConfigTool716.Processors.Devices;
+using VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation;
 
 namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.ModbusGateway716
 {

@@ -4,11 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml;
-using VelriBex.Ixmebex.ModbusConfigTool716.Core.Events;
 using VelriBex.Ixmebex.ModbusConfigTool716.Core.Extensions;
 using VelriBex.Ixmebex.ModbusConfigTool716.Core.Helper;
 using VelriBex.Ixmebex.ModbusConfigTool716.Processors.Devices;
-using ModelOffsetSettings = VelriBex.Ixmebex.ModbusConfigTool716.Core.Model.OffsetSettings;
 
 namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
 {
@@ -84,7 +82,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
         /// <exception cref="T:System.ArgumentNullException"><paramref name="deviceService"/> is null (Nothing in Visual Basic).</exception>
         /// <exception cref="T:System.ArgumentNullException"><paramref name="stream"/> is null (Nothing in Visual Basic).</exception>
         /// <exception cref="T:System.ArgumentNullException"><paramref name="offsetSettings"/> is null (Nothing in Visual Basic).</exception>
-        public ConfigurationExporter(IDeviceService deviceService, Stream stream, ModelOffsetSettings[] offsetSettings, Mapping mapping, CancellationToken cancellationToken = default)
+        public ConfigurationExporter(IDeviceService deviceService, Stream stream, OffsetSettings[] offsetSettings, Mapping mapping, CancellationToken cancellationToken = default)
             : base(deviceService, stream, offsetSettings, cancellationToken)
         {
             Mapping = mapping;
@@ -113,7 +111,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
                 return;
             }
 
-            ReportProgressChanged(ProgressMessages.MapElements, null, InformationLevel.Default, 1, updateEventTimer: true);
+            ReportProgressChanged(ProgressMessages.MapElements, null, InformationLevel.Default, 1, flushMessage: true);
 
             BaseIndexType? baseIndexType = null;
             int? offsetSettingsIndex = null;
@@ -247,7 +245,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
                 return;
             }
 
-            ReportProgressChanged(ProgressMessages.RemoveUnnessaryElements, null, InformationLevel.Default, 1, updateEventTimer: true);
+            ReportProgressChanged(ProgressMessages.RemoveUnnessaryElements, null, InformationLevel.Default, 1, flushMessage: true);
 
             foreach (var selector in RemoveUnnessaryElementsXPathSelectors)
             {
@@ -271,7 +269,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
                 return;
             }
 
-            ReportProgressChanged(ProgressMessages.TransformSetterElementsToArrays, null, InformationLevel.Default, 1, updateEventTimer: true);
+            ReportProgressChanged(ProgressMessages.TransformSetterElementsToArrays, null, InformationLevel.Default, 1, flushMessage: true);
 
             foreach (var mapping in Mapping.GetSettersWithArrayNames())
             {
@@ -335,7 +333,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
         protected virtual void Transform(XmlDocument exportDocument)
         {
             ProgressPercentageRange = new int[] { 95, 100 };
-            ReportProgressChanged(ProgressMessages.StartTransform, null, InformationLevel.Default, 0, 0, updateEventTimer: true);
+            ReportProgressChanged(ProgressMessages.StartTransform, null, InformationLevel.Default, 0, 0, flushMessage: true);
 
             // The order matters: elements are mapped before removal selectors run, and arrays are
             // built only after both, since they search by mapped element names.
@@ -343,7 +341,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
             RemoveUnnessaryElements(exportDocument);
             TransformSetterElementsToArrays(exportDocument);
 
-            ReportProgressChanged(ProgressMessages.TransformCompleted, null, InformationLevel.Default, 0, 100, updateEventTimer: true);
+            ReportProgressChanged(ProgressMessages.TransformCompleted, null, InformationLevel.Default, 0, 100, flushMessage: true);
         }
 
         #endregion

@@ -1,0 +1,111 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Knx.Ets.Common.Types.Enumerations;
+using Knx.Ets.Sdk.Product;
+using Knx.Ets.Sdk.Project;
+
+namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Tests
+{
+    /// <summary>
+    /// Builds stand-in devices: the parameters at their indexes, and the dynamic configuration.
+    /// </summary>
+    internal class TestDevice
+    {
+        public Device Device { get; } = new Device { Name = "Gateway", Description = "Test gateway", Product = "Modbus Gateway" };
+
+        /// <summary>
+        /// Sets the parameter at the index; the indexes before it that have none yet get hidden
+        /// (inactive, no access) parameters.
+        /// </summary>
+        public TestDevice Parameter(int index, string text, object value, Access access = Access.ReadWrite, bool isActive = true, ParameterType type = null)
+        {
+            var instances = Device.ParameterInstanceRefs;
+            while (instances.Count <= index)
+            {
+                instances.Add(Instance(instances.Count, "Reserved " + instances.Count, 0u, Access.None, false, null));
+            }
+
+            instances[index] = Instance(index, text, value, access, isActive, type);
+            return this;
+        }
+
+        public TestDevice Dynamic(string xml)
+        {
+            Device.Hardware2Program.ApplicationProgram.Dynamic = new XmlDocument();
+            Device.Hardware2Program.ApplicationProgram.Dynamic.LoadXml(xml);
+            return this;
+        }
+
+        public object Value(int index) => Device.ParameterInstanceRefs[index].Value;
+
+        public static ParameterTypeRestriction Enumeration(string name, params string[] texts)
+        {
+            var type = new ParameterTypeRestriction { Name = name };
+            type.Enumerations.AddRange(texts.Select((text, value) => new TypeRestrictionEnumeration { Text = text, Value = (uint)value }));
+            return type;
+        }
+
+        public static string Text(Stream stream) => new StreamReader(new MemoryStream(((MemoryStream)stream).ToArray())).ReadToEnd();
+
+        private static ParameterInstanceRef Instance(int index, string text, object value, Access access, bool isActive, ParameterType type)
+        {
+            var parameter = new Knx.Ets.Sdk.Product.Parameter { Text = text, Value = value, ParameterType = type ?? new ParameterType() };
+            var parameterRef = new ParameterRef { Id = "P-" + index, Name = text, Access = access, Parameter = parameter };
+            return new ParameterInstanceRef { ParameterRef = parameterRef, IsActive = isActive, Value = value };
+        }
+
+        /// <summary>
+        /// A 886 device: absolute parameters before index 24, then block 0 of the offset
+        /// settings (parameters 24 to 27) and its objects 0 (from 28) and 1 (from 245); object 1
+        /// is shown while "Use second register" is 1 or 2, "Alarm text" while it is 0.
+        /// </summary>
+        public static TestDevice Gateway886() => new TestDevice()
+            .Parameter(0, "Baud rate", 1u, type: Enumeration("BaudRate", "9600", "19200"))
+            .Parameter(1, "Response timeout", 500u)
+            .Parameter(2, "Last error code", 0u, Access.Read)
+            .Parameter(3, "Ethernet IP", 0u, isActive: false)
+            .Parameter(24, "Channel description", "Heating")
+            .Parameter(25, "Use second register", 1u)
+            .Parameter(26, "Alarm text", "Off")
+            .Parameter(28, "Register address", 100u)
+            .Parameter(29, "Register type", 0u, type: Enumeration("RegisterType", "Holding", "Input"))
+            .Parameter(245, "Register address", 200u)
+            .Parameter(246, "Register type", 1u, type: Enumeration("RegisterType", "Holding", "Input"))
+            .Dynamic(@"<Dynamic>
+  <ChannelIndependentBlock>
+    <ParameterBlock Name=""Device_Description"" Text=""Device description"">
+      <ParameterRefRef RefId=""P-1"" />
+    </ParameterBlock>
+    <ParameterBlock Name=""General"" Text=""General"">
+      <ParameterRefRef RefId=""P-0"" />
+      <ParameterRefRef RefId=""P-1"" />
+      <ParameterRefRef RefId=""P-2"" />
+      <ParameterRefRef RefId=""P-3"" />
+    </ParameterBlock>
+  </ChannelIndependentBlock>
+  <Channel Text=""Channel 1"">
+    <ParameterBlock Name=""Registers"" Text=""Registers"">
+      <ParameterRefRef RefId=""P-24"" />
+      <ParameterRefRef RefId=""P-25"" />
+      <ParameterSeparator Text=""First register"" />
+      <ParameterRefRef RefId=""P-28"" />
+      <ParameterRefRef RefId=""P-29"" />
+      <ParameterSeparator Text="""" UIHint=""HorizontalRuler"" />
+      <choose ParamRefId=""P-25"">
+        <when test=""0"">
+          <ParameterRefRef RefId=""P-26"" />
+        </when>
+      </choose>
+      <ParameterSeparator Text=""Second register"" />
+      <choose ParamRefId=""P-25"">
+        <when test=""= 1 2"">
+          <ParameterRefRef RefId=""P-245"" />
+          <ParameterRefRef RefId=""P-246"" />
+        </when>
+      </choose>
+    </ParameterBlock>
+  </Channel>
+</Dynamic>");
+    }
+}
