@@ -56,6 +56,59 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Tests
         }
 
         /// <summary>
+        /// A 716 device: general parameters at absolute indexes, the five slaves (objects of 4
+        /// parameters from index 14) and a data point page (block 0 from index 43) with an enabled
+        /// data point (object 0 from index 50) and a disabled one (object 1 from index 426).
+        /// </summary>
+        public static TestDevice Gateway716()
+        {
+            var device = new TestDevice()
+                .Parameter(0, "Name of the device", "Gateway 716")
+                .Parameter(1, "Polling interval in ms", 1000u)
+                .Parameter(43, "Description for this page", "Heating")
+                .Parameter(50, "Datapoint type", 1u, type: Enumeration("DatapointType", "Disabled", "1 bit", "1 byte", "2 byte"))
+                .Parameter(51, "Description", "Flow temperature")
+                .Parameter(52, "Register address", 100u)
+                .Parameter(426, "Datapoint type", 0u, type: Enumeration("DatapointType", "Disabled", "1 bit", "1 byte", "2 byte"))
+                .Parameter(427, "Description", "")
+                .Parameter(428, "Register address", 0u);
+            var slaves = "";
+            for (var slave = 0; slave < 5; slave++)
+            {
+                var index = 14 + (slave * 4);
+                device.Parameter(index, "Unit ID of the slave", (uint)slave + 1)
+                    .Parameter(index + 1, "TCP port", 502u)
+                    .Parameter(index + 2, "Byte order", 0u, type: Enumeration("ByteOrder", "Big endian", "Little endian"))
+                    .Parameter(index + 3, "Timeout in ms", 500u);
+                slaves += $@"<ParameterSeparator Text=""Slave {slave + 1}"" />
+      <ParameterRefRef RefId=""P-{index}"" /><ParameterRefRef RefId=""P-{index + 1}"" />
+      <ParameterRefRef RefId=""P-{index + 2}"" /><ParameterRefRef RefId=""P-{index + 3}"" />
+      ";
+            }
+
+            return device.Dynamic($@"<Dynamic>
+  <ChannelIndependentBlock>
+    <ParameterBlock Name=""General"" Text=""General"">
+      <ParameterRefRef RefId=""P-0"" />
+      <ParameterRefRef RefId=""P-1"" />
+    </ParameterBlock>
+    <ParameterBlock Name=""ModbusSettings"" Text=""Modbus settings"">
+      {slaves}
+    </ParameterBlock>
+  </ChannelIndependentBlock>
+  <Channel Text=""Data points"">
+    <ParameterBlock Name=""Page1"" Text=""Data points page 1"">
+      <ParameterRefRef RefId=""P-43"" />
+      <ParameterSeparator Text=""Data point 1"" />
+      <ParameterRefRef RefId=""P-50"" /><ParameterRefRef RefId=""P-51"" /><ParameterRefRef RefId=""P-52"" />
+      <ParameterSeparator Text=""Data point 2"" />
+      <ParameterRefRef RefId=""P-426"" /><ParameterRefRef RefId=""P-427"" /><ParameterRefRef RefId=""P-428"" />
+    </ParameterBlock>
+  </Channel>
+</Dynamic>");
+        }
+
+        /// <summary>
         /// A 886 device: absolute parameters before index 24, then block 0 of the offset
         /// settings (parameters 24 to 27) and its objects 0 (from 28) and 1 (from 245); object 1
         /// is shown while "Use second register" is 1 or 2, "Alarm text" while it is 0.
