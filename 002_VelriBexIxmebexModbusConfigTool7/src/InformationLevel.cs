@@ -16,6 +16,10 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
         /// <summary>
         /// Represents a warning message.
         /// </summary>
-        Warning
+        Warning,
+        /// <summary>
+        /// Represents an information message.
+        /// </summary>
+        Information
     }
 }

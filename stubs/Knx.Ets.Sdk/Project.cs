@@ -6,6 +6,16 @@ using Knx.Ets.Sdk.Product;
 
 namespace Knx.Ets.Sdk.Project
 {
+    /// <summary>An object of the project.</summary>
+    public class DomObject
+    {
+    }
+
+    /// <summary>A project.</summary>
+    public class Project
+    {
+    }
+
     /// <summary>A device of the project.</summary>
     public class Device
     {

@@ -199,7 +199,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.App.UI.ViewModels
         {
             // The exporter writes into memory; ReadJsonConfiguration reads that stream back once
             // the run has succeeded.
-            return new ConfigurationExporter(new DeviceService(DataStore.Device), new MemoryStream(), cancellationToken);
+            return new Processors.ModbusGateway716.ConfigurationExporter(new DeviceService(DataStore.Device), new MemoryStream(), cancellationToken);
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.App.UI.ViewModels
         {
             // The current text is encoded to UTF-8 when the importer is created, so later edits do
             // not affect a running import.
-            return new ConfigurationImporter(new DeviceService(DataStore.Device),
+            return new Processors.ModbusGateway716.ConfigurationImporter(new DeviceService(DataStore.Device),
                 new MemoryStream(Encoding.UTF8.GetBytes(JsonConfiguration)), cancellationToken);
         }
 
