@@ -164,6 +164,15 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.App.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The parameters of the device will be overwritten by the values of the JSON configuration. Do you want to continue?.
+        /// </summary>
+        public static string ImportParametersFromJsonConfirm {
+            get {
+                return ResourceManager.GetString("ImportParametersFromJsonConfirm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Info.
         /// </summary>
         public static string InfoCaption {
@@ -191,7 +200,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.App.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Path to failing item:.
+        ///   Looks up a localized string similar to Path to failing item: {0}.
         /// </summary>
         public static string PathOfCausingItem {
             get {
