@@ -80,7 +80,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Tests
         }
 
         [Fact]
-        public void ImportOfInvalidJsonFails()
+        public void ImportOfInvalidJsonFailsWithItsPath()
         {
             var device = TestDevice.Gateway716();
 
@@ -88,6 +88,12 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Tests
             Assert.Equal("modbus_settings.slaves[0].port", exception.ItemPath);
 
             Assert.Throws<InvalidOperationException>(() => Import(device, ""));
+
+            var json = JObject.Parse(Export(device));
+            json["dataPointsPages"][0]["dataPoints"][0]["register_address"] = "none";
+            exception = Assert.Throws<ExecuteException>(() => Import(device, json.ToString()));
+            Assert.Equal("dataPointsPages[0].dataPoints[0].register_address", exception.ItemPath);
+            Assert.IsType<FormatException>(exception.InnerException);
         }
 
         [Fact]
