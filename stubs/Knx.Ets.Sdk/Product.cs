@@ -29,7 +29,7 @@ namespace Knx.Ets.Sdk.Product
         public object Value { get; set; }
 
         /// <summary>Gets or sets the type of the parameter.</summary>
-        public ParameterType ParameterType { get; set; } = new ParameterType();
+        public ParameterType ParameterType { get; set; }
     }
 
     /// <summary>The type of a parameter.</summary>
