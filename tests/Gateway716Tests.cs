@@ -67,6 +67,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Tests
             json["modbus_settings"]["slaves"][1]["byte_order"] = "little_endian";
             json["dataPointsPages"][0]["description_for_this_page"] = "Cooling";
             json["dataPointsPages"][0]["dataPoints"][0]["datapoint_type"] = "2_byte";
+            json["general"]["notes"] = new JArray(1, "two");
 
             Import(device, json.ToString());
 

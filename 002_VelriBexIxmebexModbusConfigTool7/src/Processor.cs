@@ -96,7 +96,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
             CancellationToken = cancellationToken;
 
             // Device read events are forwarded as progress messages. The handlers stay attached to
-            // the device service for as long as it lives.
+            // the device service until the processor is disposed.
             DeviceService.BeforeReadParameters += DeviceServiceBeforeReadParametersEventHandler;
             DeviceService.AfterReadParameters += DeviceServiceAfterReadParametersEventHandler;
 
@@ -238,6 +238,8 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
                 // The processor owns the stream and closes it on disposal, so callers must not use
                 // the stream after disposing.
                 Stream.Dispose();
+                DeviceService.BeforeReadParameters -= DeviceServiceBeforeReadParametersEventHandler;
+                DeviceService.AfterReadParameters -= DeviceServiceAfterReadParametersEventHandler;
             }
         }
         #endregion

@@ -17,8 +17,8 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Devices
     #region Private Fields
 
     /// <summary>
-    /// These fields stay null until ReadParameters has run once. After that, the cache is never
-    /// refreshed.
+    /// These fields stay null until ReadParameters has run through once. After that, the cache is
+    /// never refreshed.
     /// </summary>
     private List<Parameter> parameters;
 
@@ -158,7 +158,9 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Devices
 
       OnBeforeReadParameters();
 
-      parameters = new List<Parameter>();
+      // The list is built aside and cached only when every parameter has been read, so a failed
+      // read is tried again on the next call.
+      var readParameters = new List<Parameter>();
       parameterReferenceIdMapping = new Dictionary<string, Parameter>();
       parameterInstanceReferenceMapping = new Dictionary<Parameter, ParameterInstanceRef>();
 
@@ -179,7 +181,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Devices
           (AccessType)Enum.Parse(typeof(AccessType), parameterRef.Access.ToString(), true)
         );
 
-        parameters.Add(parameter);
+        readParameters.Add(parameter);
 
         parameterReferenceIdMapping[parameter.ReferenceId] = parameter;
         parameterInstanceReferenceMapping[parameter] = parameterInstanceRef;
@@ -187,6 +189,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Devices
         index++;
       }
 
+      parameters = readParameters;
       OnAfterReadParameters();
     }
 

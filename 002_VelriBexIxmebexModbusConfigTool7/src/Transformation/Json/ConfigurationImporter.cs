@@ -55,6 +55,9 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation.Json
       // true leaves the caller's stream open.
       using (var reader = new JsonTextReader(new StreamReader(Stream, Encoding.UTF8, true, DefaultBufferSize, true)))
       {
+        // Strings shaped like dates are kept as written instead of being parsed into dates.
+        reader.DateParseHandling = DateParseHandling.None;
+
         // nodeName holds the last property name until the next object, array or value token uses
         // it up. It is reset to null afterwards so array members fall back to "__array_item".
         var nodeName = (string)null;
@@ -109,8 +112,8 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation.Json
             else
             {
               // Each scalar becomes a child element holding its text in a "value" attribute. A
-              // JSON null becomes an empty string.
-              var element1 = importDocument.CreateElement(nodeName);
+              // JSON null becomes an empty string. Array members get "__array_item" as above.
+              var element1 = importDocument.CreateElement(string.IsNullOrEmpty(nodeName) ? "__array_item" : nodeName);
               element.AppendChild(element1);
 
               // The invariant culture keeps numbers such as 1.5 from being written with a comma on
