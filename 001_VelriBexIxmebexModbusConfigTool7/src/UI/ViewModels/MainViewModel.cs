@@ -111,10 +111,9 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.App.UI.ViewModels
                 var lineCount = "1";
                 if (!string.IsNullOrEmpty(jsonConfiguration))
                 {
-                    // Only Environment.NewLine counts as a break, so on Windows text that uses
-                    // bare "\n" is numbered as a single line. Example: "{\r\n  \"a\": 1\r\n}"
-                    // gives "1\r\n2\r\n3"; null or empty gives "1".
-                    var lines = jsonConfiguration.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                    // "\r\n", a bare "\n" and a bare "\r" each count as a break, as in the editor.
+                    // Example: "{\r\n  \"a\": 1\n}" gives "1\r\n2\r\n3"; null or empty gives "1".
+                    var lines = jsonConfiguration.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None);
                     for (var i = 0; i < lines.Length; i++)
                     {
                         lines[i] = (i + 1).ToString();
