@@ -154,7 +154,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
 
             OffsetSettings offsetSettings = null;
             var value = this.DeviceService.GetParameterValue(parameter);
-            var parameterElement = (XmlElement)folderElement.OwnerDocument.CreateElement(parameter.Name);
+            var parameterElement = folderElement.OwnerDocument.CreateElement(parameter.Name);
             // A null value produces an element with no value attribute. The importer then passes
             // null to SetParameterValue.
             if (value != null)
@@ -271,7 +271,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
             var test = conditionElement.GetAttributeValue(DynamicConfiguration.AttributeNames.ConditionTest);
             ReportProgressChanged(ProgressMessages.ConditionTestRead, new object[] { test }, indention: depth);
 
-            var test_result = false;
+            var testResult = false;
             // The parameter value and all operands are compared as unsigned 32-bit integers using
             // invariant culture.
             var parameterValue = Convert.ToUInt32(this.DeviceService.GetParameterValue(parameter), System.Globalization.CultureInfo.InvariantCulture);
@@ -280,27 +280,27 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
             if (test.StartsWith(">="))
             {
                 test = test.Remove(0, 2).Trim();
-                test_result = parameterValue >= Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
+                testResult = parameterValue >= Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (test.StartsWith(">"))
             {
                 test = test.Remove(0, 1).Trim();
-                test_result = parameterValue > Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
+                testResult = parameterValue > Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (test.StartsWith("<="))
             {
                 test = test.Remove(0, 2).Trim();
-                test_result = parameterValue <= Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
+                testResult = parameterValue <= Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (test.StartsWith("<"))
             {
                 test = test.Remove(0, 1).Trim();
-                test_result = parameterValue < Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
+                testResult = parameterValue < Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (test.StartsWith("!="))
             {
                 test = test.Remove(0, 2).Trim();
-                test_result = parameterValue != Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
+                testResult = parameterValue != Convert.ToUInt32(test, System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
@@ -312,12 +312,12 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
                     test = test.Remove(0, 1).Trim();
                 }
 
-                test_result = Array.ConvertAll(test.Split(' '), x => Convert.ToUInt32(x.Trim(), System.Globalization.CultureInfo.InvariantCulture)).Contains(parameterValue);
+                testResult = Array.ConvertAll(test.Split(' '), x => Convert.ToUInt32(x.Trim(), System.Globalization.CultureInfo.InvariantCulture)).Contains(parameterValue);
             }
 
-            ReportProgressChanged(ProgressMessages.ConditionTestEvaluated, new object[] { parameterValue, test_result }, indention: depth);
+            ReportProgressChanged(ProgressMessages.ConditionTestEvaluated, new object[] { parameterValue, testResult }, indention: depth);
 
-            if (test_result == false)
+            if (testResult == false)
             {
                 return;
             }
@@ -335,38 +335,38 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
         {
             // The original folder is kept so that each separator folder becomes a sibling under
             // it, not nested inside the previous separator's folder.
-            var _folderElement = folderElement;
+            var parentFolderElement = folderElement;
             foreach (XmlNode node in element.ChildNodes)
             {
                 CancellationToken.ThrowIfCancellationRequested();
 
                 if (node.NodeType == XmlNodeType.Element)
                 {
-                    var arguments = (XmlElement)node;
-                    if (arguments.Name == DynamicConfiguration.ElementNames.ParameterSeparator)
+                    var childElement = (XmlElement)node;
+                    if (childElement.Name == DynamicConfiguration.ElementNames.ParameterSeparator)
                     {
                         // Separators with a UI hint do not create a folder. They match none of the
                         // branches below and are ignored.
-                        if (arguments.HasAttribute(DynamicConfiguration.AttributeNames.UIHint) == false || string.IsNullOrEmpty(arguments.GetAttributeValue(DynamicConfiguration.AttributeNames.UIHint)) == true)
+                        if (childElement.HasAttribute(DynamicConfiguration.AttributeNames.UIHint) == false || string.IsNullOrEmpty(childElement.GetAttributeValue(DynamicConfiguration.AttributeNames.UIHint)) == true)
                         {
-                            var separatorText = arguments.GetAttributeValue(DynamicConfiguration.AttributeNames.Text);
+                            var separatorText = childElement.GetAttributeValue(DynamicConfiguration.AttributeNames.Text);
                             // A separator with no text leaves the current folder unchanged.
                             if (string.IsNullOrEmpty(separatorText) == true)
                             {
                                 continue;
                             }
 
-                            folderElement = (XmlElement)_folderElement.AppendChild(_folderElement.OwnerDocument.CreateElement(separatorText.ConvertToSnakeCase()));
+                            folderElement = (XmlElement)parentFolderElement.AppendChild(parentFolderElement.OwnerDocument.CreateElement(separatorText.ConvertToSnakeCase()));
                             continue;
                         }
                     }
-                    if (arguments.Name == DynamicConfiguration.ElementNames.ParameterReference)
+                    if (childElement.Name == DynamicConfiguration.ElementNames.ParameterReference)
                     {
-                        AddParameter(arguments, folderElement, depth);
+                        AddParameter(childElement, folderElement, depth);
                     }
-                    else if (arguments.Name == DynamicConfiguration.ElementNames.Selector)
+                    else if (childElement.Name == DynamicConfiguration.ElementNames.Selector)
                     {
-                        EvaluateCondition(arguments, folderElement, depth);
+                        EvaluateCondition(childElement, folderElement, depth);
                     }
                 }
             }

@@ -183,7 +183,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.DebugExporters
           var offsetSettingsIndex = GetOffsetSettingsIndex(index);
 
           // Add a relative value
-          var valuesElement1 = (XmlElement)null;
+          XmlElement valueElement = null;
           var exportedValue = "";
 
           if (offsetSettingsIndex >= 0)
@@ -192,23 +192,23 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.DebugExporters
             var offsetSettings = OffsetSettings[offsetSettingsIndex];
 
             var baseIndexType = default(BaseIndexType);
-            var baseIndex = -1;
+            var relativeOffset = -1;
 
             // Block-relative takes precedence over object-relative.
             if (offsetSettings.CheckIsBlockRelative(index))
             {
               baseIndexType = BaseIndexType.Block;
-              baseIndex = offsetSettings.GetBlockRelativeOffset(index);
+              relativeOffset = offsetSettings.GetBlockRelativeOffset(index);
             }
             else
             {
               baseIndexType = BaseIndexType.Object;
-              baseIndex = offsetSettings.GetObjectRelativeOffset(index);
+              relativeOffset = offsetSettings.GetObjectRelativeOffset(index);
             }
 
             // The key looks like "0-Block:3" and identifies the relative slot. Later parameters
             // that land on the same slot are skipped, so only the first one's name is exported.
-            exportedValue = string.Format(CultureInfo.InvariantCulture, "{0}-{1}:{2}", offsetSettingsIndex, baseIndexType, baseIndex);
+            exportedValue = string.Format(CultureInfo.InvariantCulture, "{0}-{1}:{2}", offsetSettingsIndex, baseIndexType, relativeOffset);
 
             if (exportedValues.Contains(exportedValue))
             {
@@ -218,10 +218,10 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.DebugExporters
 
             ReportProgressChanged(ProgressMessages.ExportValueMapping, new object[] { exportedValue }, InformationLevel.Default, 0, null, false);
 
-            valuesElement1 = (XmlElement)valuesElement.AppendChild(document.CreateElement("RelativeValue"));
-            valuesElement1.SetAttributeValue("OffsetSettingsIndex", offsetSettingsIndex);
-            valuesElement1.SetAttributeValue("BaseIndexType", baseIndexType);
-            valuesElement1.SetAttributeValue("RelativeOffset", baseIndex);
+            valueElement = (XmlElement)valuesElement.AppendChild(document.CreateElement("RelativeValue"));
+            valueElement.SetAttributeValue("OffsetSettingsIndex", offsetSettingsIndex);
+            valueElement.SetAttributeValue("BaseIndexType", baseIndexType);
+            valueElement.SetAttributeValue("RelativeOffset", relativeOffset);
           }
 
           // Add an absolute value
@@ -239,21 +239,21 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.DebugExporters
 
             ReportProgressChanged(ProgressMessages.ExportValueMapping, new object[] { exportedValue }, InformationLevel.Default, 0, null, false);
 
-            valuesElement1 = (XmlElement)valuesElement.AppendChild(document.CreateElement("AbsoluteValue"));
-            valuesElement1.SetAttributeValue("Index", index);
+            valueElement = (XmlElement)valuesElement.AppendChild(document.CreateElement("AbsoluteValue"));
+            valueElement.SetAttributeValue("Index", index);
           }
 
           // Context is left empty for the user to fill in when element names clash.
-          valuesElement1.SetAttributeValue("Context", "");
+          valueElement.SetAttributeValue("Context", "");
 
           var mappedParameter = parameter.Text.ConvertToSnakeCase(false);
           mappedParameter = string.IsNullOrEmpty(mappedParameter) ? parameter.Text : mappedParameter;
 
-          valuesElement1.SetAttributeValue("MappedElementName", mappedParameter);
+          valueElement.SetAttributeValue("MappedElementName", mappedParameter);
 
           if (!string.IsNullOrEmpty(enumerationName))
           {
-            valuesElement1.SetAttributeValue("EnumerationReference", enumerationName);
+            valueElement.SetAttributeValue("EnumerationReference", enumerationName);
           }
 
           // The key is recorded only after the element is fully written, so a skipped parameter

@@ -309,7 +309,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
 
                     // Items are renamed to "__array_item" after being moved, which also keeps them
                     // from matching the selector of later setters with the same mapped name.
-                    setterElement.Rename("__array_item");
+                    setterElement.Rename(Common.ElementNames.ArrayItem);
                 }
             }
         }

@@ -187,7 +187,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
 
             // Array items are renamed before elements are mapped back, because the mapping lookup
             // relies on the setter element names.
-            foreach (var element in importDocument.DocumentElement.SelectNodes(string.Format(CultureInfo.InvariantCulture, "//{0}", "__array_item")).OfType<XmlElement>().ToList())
+            foreach (var element in importDocument.DocumentElement.SelectNodes(string.Format(CultureInfo.InvariantCulture, Processor.XPathSelectors.AllElementsWithName, Common.ElementNames.ArrayItem)).OfType<XmlElement>().ToList())
             {
                 var setterMapping = Mapping.GetSetter(element.ParentNode.Name, false);
                 if (setterMapping != null)

@@ -68,7 +68,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation.Json
     protected void WriteElementToJson(XmlElement element, JsonWriter writer)
     {
       // Check, if the element is an array (cope with empty array elements)
-      if (element.ChildNodes.Count > 0 && element.Attributes.Count == 0 && element.ChildNodes[0].Name == "__array_item")
+      if (element.ChildNodes.Count > 0 && element.Attributes.Count == 0 && element.ChildNodes[0].Name == Common.ElementNames.ArrayItem)
       {
         // An element counts as an array only when it has no attributes and its first child is
         // named "__array_item". An empty array becomes an empty element and is written as an empty

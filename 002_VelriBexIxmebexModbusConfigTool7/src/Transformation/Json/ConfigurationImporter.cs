@@ -60,8 +60,8 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation.Json
 
         // nodeName holds the last property name until the next object, array or value token uses
         // it up. It is reset to null afterwards so array members fall back to "__array_item".
-        var nodeName = (string)null;
-        var element = (XmlElement)null;
+        string nodeName = null;
+        XmlElement element = null;
 
         try
         {
@@ -91,7 +91,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation.Json
                 {
                   // Array members have no property name, so they get "__array_item", which the
                   // exporter uses to detect arrays.
-                  nodeName = "__array_item";
+                  nodeName = Common.ElementNames.ArrayItem;
                 }
 
                 element = (XmlElement)element.AppendChild(importDocument.CreateElement(nodeName));
@@ -105,7 +105,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation.Json
             {
               // At the root, ParentNode is the XmlDocument, so the cast yields null. Any token
               // after that point would fail.
-              element = (element.ParentNode as XmlElement);
+              element = element.ParentNode as XmlElement;
             }
 
             // Add JSON value
@@ -113,12 +113,12 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation.Json
             {
               // Each scalar becomes a child element holding its text in a "value" attribute. A
               // JSON null becomes an empty string. Array members get "__array_item" as above.
-              var element1 = importDocument.CreateElement(string.IsNullOrEmpty(nodeName) ? "__array_item" : nodeName);
-              element.AppendChild(element1);
+              var valueElement = importDocument.CreateElement(string.IsNullOrEmpty(nodeName) ? Common.ElementNames.ArrayItem : nodeName);
+              element.AppendChild(valueElement);
 
               // The invariant culture keeps numbers such as 1.5 from being written with a comma on
               // systems with a different regional format.
-              element1.SetAttribute("value", Convert.ToString(reader.Value, CultureInfo.InvariantCulture));
+              valueElement.SetAttribute("value", Convert.ToString(reader.Value, CultureInfo.InvariantCulture));
 
               nodeName = null;
             }
