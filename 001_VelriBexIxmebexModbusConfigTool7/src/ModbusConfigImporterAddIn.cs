@@ -50,26 +50,26 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.App
             }
             
             // this call starts the window
-            MainView v;
+            MainView mainView;
             // If the view cannot be constructed, the user sees the message and the exception is
             // rethrown to the host.
             try
             {
-                v = new MainView();
+                mainView = new MainView();
             }
             catch (Exception ex)
             {
-                MessagePresenter.Error(ex.Message.ToString()); 
+                MessagePresenter.Error(ex.Message); 
                 throw;
             }
             var viewModel = new MainViewModel();
-            v.SetDataContext(viewModel);
+            mainView.SetDataContext(viewModel);
             
             // Dialogs and dispatcher calls in the view model use this window, so it must be set
             // before any command runs.
             DataStore.EtsOwnerWindow = Application.Current.MainWindow; 
             
-            return v;
+            return mainView;
         }
 
         public FrameworkElement GetSidebarControl(IEnumerable<object> selectedObjects)

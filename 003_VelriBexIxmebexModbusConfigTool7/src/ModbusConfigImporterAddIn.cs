@@ -65,7 +65,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.App
             }
             catch (Exception ex)
             {
-                MessagePresenter.Error(ex.Message.ToString());
+                MessagePresenter.Error(ex.Message);
                 throw;
             }
 
