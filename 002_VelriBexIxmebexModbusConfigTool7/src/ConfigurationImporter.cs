@@ -15,7 +15,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors
         : Processor
     {
         /// <summary>
-        /// <see cref="Processor(IDeviceService, System.IO.Stream, OffsetSettings[], CancellationToken)"/>
+        /// <see cref="Processor(Devices.IDeviceService, System.IO.Stream, OffsetSettings[], CancellationToken)"/>
         /// </summary>
         public ConfigurationImporter(
             Devices.IDeviceService deviceService, 

@@ -3,7 +3,7 @@ using VelriBex.Ixmebex.ModbusConfigTool716.Processors.Devices;
 
 namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.EventArgs
 {
-  /// <summary>The <see cref="ProgressChangedEventArgs" /> class provides data for a <see cref="IProcessor.ProgressChanged" /> event.</summary>
+  /// <summary>The <see cref="ProgressChangedEventArgs" /> class provides data for a <see cref="Processor.ProgressChanged" /> event.</summary>
   /// <seealso cref="System.EventArgs" />
   public class ProgressChangedEventArgs : System.EventArgs
   {
@@ -27,13 +27,13 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.EventArgs
 
     #region Properties
 
-    /// <summary>Gets a value indicating whether the <see cref="IProcessor" /> previously reported messages should be flushed.</summary>
+    /// <summary>Gets a value indicating whether the <see cref="Processor" /> previously reported messages should be flushed.</summary>
     public bool FlushMessage { get; private set; }
 
     /// <summary>Gets the <see cref="InformationLevel" />.</summary>
     public InformationLevel InformationLevel { get; private set; }
 
-    /// <summary>Gets the message describing ended (<see cref="Processors.InformationLevel.Debug" /> or <see cref="Processors.InformationLevel.Info" />), ending (<see cref="Processors.InformationLevel.Warning" /> or <see cref="Processors.InformationLevel.Error" />) or current (<see cref="Processors.InformationLevel.Default" />) action.</summary>
+    /// <summary>Gets the message describing ended (<see cref="Processors.InformationLevel.Verbose" /> or <see cref="Processors.InformationLevel.Information" />), ending (<see cref="Processors.InformationLevel.Warning" />) or current (<see cref="Processors.InformationLevel.Default" />) action.</summary>
     public string Message { get; private set; }
 
     /// <summary>Gets the progress percentage (an integer value between or equal 0 and 100).</summary>

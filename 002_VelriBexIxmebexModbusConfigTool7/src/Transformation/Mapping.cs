@@ -260,7 +260,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
             public string MappedElementName { get; private set; }
 
             /// <summary>
-            /// Gets the position of the referenced offset settings collection within <see cref="DeviceModel.OffsetSettings" />.
+            /// Gets the position of the referenced offset settings collection within <see cref="Processor.OffsetSettings" />.
             /// </summary>
             public int OffsetSettingsIndex { get; private set; }
 
@@ -276,7 +276,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
             /// <summary>
             /// Initializes a new instance of the <see cref="Setter"/> class.
             /// </summary>
-            /// <param name="offsetSettingsIndex">The position of the referenced offset settings collection within <see cref="DeviceModel.OffsetSettings" />.</param>
+            /// <param name="offsetSettingsIndex">The position of the referenced offset settings collection within <see cref="Processor.OffsetSettings" />.</param>
             /// <param name="mappedElementName">The name to be used for the element in the output XML document.</param>
             /// <param name="baseIndexType">The base index type of the settings associated with the element.</param>
             /// <param name="moveUpwardCount">The number of the nodes the original element should climb upwards before it is appended to its root element in the output XML document.</param>
@@ -395,7 +395,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
             public ReadOnlyCollection<string> ContextToClearElementNames { get; private set; }
 
             /// <summary>
-            /// Gets the position of the value setting within <see cref="DeviceModel.ValueDefinitions" />.
+            /// Gets the position of the parameter within <see cref="Devices.IDeviceService.Parameters" />.
             /// </summary>
             public int? Index { get; private set; }
 
@@ -405,7 +405,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
             public string MappedElementName { get; private set; }
 
             /// <summary>
-            /// Gets the position of the offset settings collection within <see cref="DeviceModel.OffsetSettings" />.
+            /// Gets the position of the offset settings collection within <see cref="Processor.OffsetSettings" />.
             /// </summary>
             public int? OffsetSettingsIndex { get; private set; }
 
@@ -426,7 +426,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
             /// <summary>
             /// Initializes a new instance of the <see cref="Value"/> class for element values of the "user area" type.
             /// </summary>
-            /// <param name="index">The position of the referenced value setting within <see cref="DeviceModel.ValueDefinitions" />.</param>
+            /// <param name="index">The position of the referenced parameter within <see cref="Devices.IDeviceService.Parameters" />.</param>
             /// <param name="context">The context, describing for which element values this mapping is valid for.</param>
             /// <param name="contextToClear">A semicolon separated list of element names of the context elements whose values have to be cleared in the output XML document.</param>
             /// <param name="mappedElementName">The name to be used for the element in the output XML document.</param>
@@ -447,7 +447,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
             /// <summary>
             /// Initializes a new instance of the <see cref="Value"/> class for element values of the "special area" type.
             /// </summary>
-            /// <param name="offsetSettingsIndex">The position of the offset settings collection within <see cref="DeviceModel.OffsetSettings" />.</param>
+            /// <param name="offsetSettingsIndex">The position of the offset settings collection within <see cref="Processor.OffsetSettings" />.</param>
             /// <param name="baseIndexType">The base index type of the settings associated with the element.</param>
             /// <param name="relativeOffset">The relative offset to be used for reading and writing the element from and to the device.</param>
             /// <param name="context">The context, describing for which element values this mapping is valid for.</param>
