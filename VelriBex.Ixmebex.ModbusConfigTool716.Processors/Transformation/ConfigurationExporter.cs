@@ -278,7 +278,7 @@ namespace VelriBex.Ixmebex.ModbusConfigTool716.Processors.Transformation
                 foreach (XmlElement setterElement in exportDocument.DocumentElement.SelectNodes(
                     String.Format(
                         CultureInfo.InvariantCulture,
-                        "//{0}",
+                        Processor.XPathSelectors.AllElementsWithName,
                         mapping.MappedElementName)).OfType<XmlElement>().ToList())
                 {
                     // Consecutive elements under the same parent share one array element; a change
